@@ -162,16 +162,16 @@ public static class ClaimExtensions
 		{
 			return false;
 		}
-		int foundMatches = 0;
+		var foundMatches = new HashSet<string>();
 		foreach (var claim in claims)
 		{
 			if (match.TryGetClaim(claim.Type, out var value))
 			{
 				if (claim.Value != value) return false;
-				foundMatches++;
+				foundMatches.Add(claim.Type);
 			}
 		}
-		return foundMatches == match.Count;
+		return foundMatches.Count == match.Count;
 	}
 
 	/// <summary>

@@ -132,7 +132,7 @@ public sealed class ResourceScope : IEquatable<ResourceScope>
 		{
 			return true;
 		}
-		if (IsEmpty() || IsWildcard() || other.IsWildcard())
+		if (IsEmpty() || other.IsWildcard())
 		{
 			return true;
 		}
@@ -228,10 +228,6 @@ public sealed class ResourceScope : IEquatable<ResourceScope>
 
 	public bool Equals(ResourceScope? other)
 	{
-		if (this.IsWildcard())
-		{
-			return true;
-		}
 		if (this == other)
 		{
 			return true;
@@ -239,10 +235,6 @@ public sealed class ResourceScope : IEquatable<ResourceScope>
 		if (other is null)
 		{
 			return false;
-		}
-		if (other.IsWildcard())
-		{
-			return true;
 		}
 		if (this.Scope == other.Scope)
 		{

@@ -43,6 +43,7 @@ public class ClaimExtensionsTests
 		Assert.True(claims.All(Claims.Empty));
 		Assert.False(claims.All(Claims.From("role:user")));
 		Assert.False(claims.All(Claims.From("role:admin", "mail:a@b.c")));
+		Assert.False(Claims.Parse("role:admin\trole:admin").All(Claims.From("role:admin", "mail:a@b.c")));
 	}
 
 	[Fact]

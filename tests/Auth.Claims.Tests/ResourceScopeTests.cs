@@ -53,7 +53,10 @@ public class ResourceScopeTests
 		Assert.True(wildcard.IsWildcard());
 		Assert.True(wildcard.ContainsToken("admin"));
 		Assert.True(wildcard.Contains(openid));
+		Assert.False(openid.Contains(wildcard));
 		Assert.True(openid.IsSubsetOf(wildcard));
+		Assert.False(wildcard.Equals(null));
+		Assert.NotEqual(wildcard, openid);
 		Assert.Same(openid, wildcard.Intersect(openid));
 		Assert.Same(wildcard, openid.Union(wildcard));
 	}
