@@ -37,7 +37,7 @@ public sealed class ResourceScope : IEquatable<ResourceScope>
 	/// <summary>
 	/// Returns a wildcard scope, which indicates all scopes.
 	/// </summary>
-	public static readonly ResourceScope Wildcard = FromScope("*");
+	public static readonly ResourceScope Wildcard = FromScope(WildcardScope);
 
 	private ResourceScope()
 	{
@@ -48,7 +48,7 @@ public sealed class ResourceScope : IEquatable<ResourceScope>
 
 	public ResourceScope(string scope)
 	{
-		if (string.IsNullOrEmpty(scope) || scope == "-")
+		if (string.IsNullOrEmpty(scope) || scope == EmptyScope)
 		{
 			this.scope = "";
 		}
@@ -111,7 +111,7 @@ public sealed class ResourceScope : IEquatable<ResourceScope>
 	/// Tests if this instance has the wildcard scope.
 	/// </summary>
 	public bool IsWildcard()
-		=> Scope == "*";
+		=> Scope == WildcardScope;
 
 	/// <summary>
 	/// Tests if this instance contains the specified token scope.
